@@ -27,12 +27,15 @@ namespace RepertoirePro.Infrastructure.Repositories
 
         public virtual async Task AddAsync(T entity)
         {
+            // Olvida lo rastreado antes (filas editadas o de antes de un borrado total): evita choques de clave
+            _context.ChangeTracker.Clear();
             await _dbSet.AddAsync(entity);
             await _context.SaveChangesAsync();
         }
 
         public virtual async Task UpdateAsync(T entity)
         {
+            _context.ChangeTracker.Clear();
             _dbSet.Update(entity);
             await _context.SaveChangesAsync();
         }

@@ -1,0 +1,6 @@
+namespace RepertoirePro.Resources.Localization;
+
+// Marca de los recursos AppResources.resx (es-ES, por defecto) y AppResources.en-US.resx para IStringLocalizer<AppResources>
+public class AppResources
+{
+}
