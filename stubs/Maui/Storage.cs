@@ -36,9 +36,11 @@ internal static class AlmacenJson
 
     private static string Ruta(string archivo) => Path.Combine(FileSystem.AppDataDirectory, archivo);
 
-    private static Dictionary<string, string> Cargar(string archivo) => File.Exists(Ruta(archivo))
-        ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(Ruta(archivo))) ?? new()
-        : new();
+    private static Dictionary<string, string> Cargar(string archivo)
+    {
+        var ruta = Ruta(archivo);
+        return File.Exists(ruta) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(ruta)) ?? new() : new();
+    }
 }
 
 public static class Preferences
