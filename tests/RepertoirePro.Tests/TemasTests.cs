@@ -117,7 +117,7 @@ public class TemasTests : PruebaBase
         Assert.Contains("Formato de duración no válido (use mm:ss).", cut.Find(".modal-box").TextContent);
         await cut.FindAll(".modal-box input.form-input")[0].Cambiar("Cuando pase el temblor");
         await cut.Find("form").Enviar();
-        Assert.NotEmpty(cut.FindAll(".modal-box"));
+        Assert.Equal(["Formato de duración no válido (use mm:ss)."], cut.FindAll(".modal-box small").Select(s => s.TextContent));
 
         await cut.FindAll(".modal-box input.form-input")[3].Cambiar("3:45");
         await cut.FindAll(".modal-box input.form-input")[3].Salir();
@@ -186,12 +186,14 @@ public class TemasTests : PruebaBase
     public async Task El_prompt_de_IA_va_al_portapapeles_con_el_termino_buscado()
     {
         var cut = Abrir();
+        cut.Find(".btn-prompt").Click();
         await cut.Find(".filter-box input").Escribir("Soda Stereo");
         cut.Find(".btn-prompt").Click();
 
         cut.WaitForAssertion(() => Assert.Contains("Copiado", cut.Find(".btn-prompt").TextContent));
-        var texto = (string)JSInterop.VerifyInvoke("navigator.clipboard.writeText").Arguments[0]!;
-        Assert.StartsWith("Genera una TABLA PARA UN ARCHIVO EXCEL con los temas de la banda Soda Stereo.", texto);
+        var textos = JSInterop.Invocations["navigator.clipboard.writeText"].Select(i => (string)i.Arguments[0]!).ToList();
+        Assert.Contains("con los temas de la banda [Banda]. Con las columnas", textos[0]);
+        Assert.StartsWith("Genera una TABLA PARA UN ARCHIVO EXCEL con los temas de la banda Soda Stereo.", textos[1]);
         cut.WaitForAssertion(() => Assert.Contains("Prompt IA", cut.Find(".btn-prompt").TextContent), TimeSpan.FromSeconds(4));
     }
 
@@ -213,6 +215,7 @@ public class TemasTests : PruebaBase
         await Sembrar();
         ElegirArchivo("temas.xlsx", Excel(
             ("Lamento boliviano", "Español", "Enanitos Verdes", "Rock en español", "1994"),
+            ("Tus viejas cartas", "Español", "Enanitos Verdes", "Rock en español", "1996"),
             ("", "Español", "Nadie", "Rock", ""),
             ("Tren al sur", "Espanol", "Los Prisioneros", "Pop", "1990"),
             ("Persiana americana", "Español", "Soda Stereo", "Rock", "1987"),
@@ -222,19 +225,23 @@ public class TemasTests : PruebaBase
         await cut.Find(".btn-import").Clic();
         cut.WaitForElement(".modal-xl");
         var filas = cut.FindAll(".modal-xl tbody tr");
-        Assert.Equal(4, filas.Count);
+        Assert.Equal(5, filas.Count);
         Assert.Contains("Nuevo tema", filas[0].TextContent);
-        Assert.Contains("Ya existe (idéntico)", filas[1].TextContent);
-        Assert.Contains("Año: 1986 -> 1987", filas[2].TextContent);
-        Assert.Contains("Año: 1990 -> 1991", filas[3].TextContent);
+        Assert.Contains("Ya existe (idéntico)", filas[2].TextContent);
+        Assert.Contains("Año: 1986 -> 1987", filas[3].TextContent);
+        Assert.Contains("Año: 1990 -> 1991", filas[4].TextContent);
         await cut.FindAll(".modal-xl select")[1].Cambiar("keep");
         await cut.Find(".modal-xl .modal-foot .btn-main").Clic();
 
-        cut.WaitForAssertion(() => Assert.Equal(3, Filas(cut).Count));
+        cut.WaitForAssertion(() => Assert.Equal(4, Filas(cut).Count));
         Assert.Equal("Lamento boliviano|Enanitos Verdes|Rock en español|Pendiente", Filas(cut)[0]);
         Assert.Equal("1987", (await Buscar("Persiana americana")).Año);
         Assert.Equal("1990", (await Buscar("Tren al sur")).Año);
-        Assert.Contains("Enanitos Verdes", await NombresDeBandas());
+        // Una banda y un género nuevos nombrados en dos filas se crean una sola vez
+        Assert.Single(await NombresDeBandas(), "Enanitos Verdes");
+        Assert.Single((await Servicio<IBaseRepository<Genero>>().GetAllAsync()).Select(g => g.Genero1), "Rock en español");
+        var (lamento, cartas) = (await Buscar("Lamento boliviano"), await Buscar("Tus viejas cartas"));
+        Assert.Equal((lamento.IdBandaInterprete, lamento.IdGenero), (cartas.IdBandaInterprete, cartas.IdGenero));
     }
 
     [Fact]

@@ -392,10 +392,9 @@ namespace RepertoirePro.Components.Pages
         private async Task Save()
         {
             OnDuracionBlur();
+            if (!ValidateModel()) return;
             if (!string.IsNullOrEmpty(duracionError))
                 return;
-
-            if (!ValidateModel()) return;
 
             // Asignar listas de selección múltiple
             model.TemaProyectos = [.. selectedProyectoIds.Select(id => new TemaProyecto { IdProyecto = id })];
@@ -418,10 +417,10 @@ namespace RepertoirePro.Components.Pages
         // --- EXCEL IMPORT METHODS ---
         private async Task CopyAiPrompt()
         {
-            string prompt = L["ExcelAiPromptTemplate", searchTerm ?? "[Banda]"];
+            string prompt = L["ExcelAiPromptTemplate", string.IsNullOrWhiteSpace(searchTerm) ? "[Banda]" : searchTerm];
             if (prompt == "ExcelAiPromptTemplate" || string.IsNullOrEmpty(prompt))
             {
-                prompt = $"Genera una TABLA PARA UN ARCHIVO EXCEL con los temas de la banda {searchTerm ?? "[Banda]"}. Con las columnas: 'Nombre del Tema', 'Idioma', 'Banda o Artista', 'Género', 'Año', 'Tonalidad' y 'Duración' (en formato mm:ss). Asegúrate de completar todos los datos con precisión.";
+                prompt = $"Genera una TABLA PARA UN ARCHIVO EXCEL con los temas de la banda {(string.IsNullOrWhiteSpace(searchTerm) ? "[Banda]" : searchTerm)}. Con las columnas: 'Nombre del Tema', 'Idioma', 'Banda o Artista', 'Género', 'Año', 'Tonalidad' y 'Duración' (en formato mm:ss). Asegúrate de completar todos los datos con precisión.";
             }
             await Microsoft.Maui.ApplicationModel.DataTransfer.Clipboard.Default.SetTextAsync(prompt);
             promptCopied = true;
@@ -490,6 +489,9 @@ namespace RepertoirePro.Components.Pages
                         var newBanda = new BandaInterprete { Nombre = item.Banda };
                         await BandaRepo.AddAsync(newBanda);
                         bandaId = newBanda.IdBandaInterprete;
+                        // Las demás filas de esta banda nueva usan la recién creada
+                        foreach (var otro in importedItems.Where(o => o.IsNewBanda && o.Banda.Equals(item.Banda, StringComparison.OrdinalIgnoreCase)))
+                            (otro.IsNewBanda, otro.ResolvedBandaId) = (false, bandaId);
                     }
 
                     int generoId = item.ResolvedGeneroId;
@@ -498,6 +500,9 @@ namespace RepertoirePro.Components.Pages
                         var newGenero = new Genero { Genero1 = item.Genero };
                         await GeneroRepo.AddAsync(newGenero);
                         generoId = newGenero.IdGenero;
+                        // Las demás filas de este género nuevo usan el recién creado
+                        foreach (var otro in importedItems.Where(o => o.IsNewGenero && o.Genero.Equals(item.Genero, StringComparison.OrdinalIgnoreCase)))
+                            (otro.IsNewGenero, otro.ResolvedGeneroId) = (false, generoId);
                     }
 
                     int idiomaId = item.ResolvedIdiomaId;
@@ -506,6 +511,9 @@ namespace RepertoirePro.Components.Pages
                         var newIdioma = new Idioma { Idioma1 = item.Idioma };
                         await IdiomaRepo.AddAsync(newIdioma);
                         idiomaId = newIdioma.IdIdioma;
+                        // Las demás filas de este idioma nuevo usan el recién creado
+                        foreach (var otro in importedItems.Where(o => o.IsNewIdioma && o.Idioma.Equals(item.Idioma, StringComparison.OrdinalIgnoreCase)))
+                            (otro.IsNewIdioma, otro.ResolvedIdiomaId) = (false, idiomaId);
                     }
 
                     // 2. Process Tema
