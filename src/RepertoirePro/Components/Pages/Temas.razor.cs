@@ -417,10 +417,11 @@ namespace RepertoirePro.Components.Pages
         // --- EXCEL IMPORT METHODS ---
         private async Task CopyAiPrompt()
         {
-            string prompt = L["ExcelAiPromptTemplate", string.IsNullOrWhiteSpace(searchTerm) ? "[Banda]" : searchTerm];
+            var banda = string.IsNullOrWhiteSpace(searchTerm) ? "[Banda]" : searchTerm;
+            string prompt = L["ExcelAiPromptTemplate", banda];
             if (prompt == "ExcelAiPromptTemplate" || string.IsNullOrEmpty(prompt))
             {
-                prompt = $"Genera una TABLA PARA UN ARCHIVO EXCEL con los temas de la banda {(string.IsNullOrWhiteSpace(searchTerm) ? "[Banda]" : searchTerm)}. Con las columnas: 'Nombre del Tema', 'Idioma', 'Banda o Artista', 'Género', 'Año', 'Tonalidad' y 'Duración' (en formato mm:ss). Asegúrate de completar todos los datos con precisión.";
+                prompt = $"Genera una TABLA PARA UN ARCHIVO EXCEL con los temas de la banda {banda}. Con las columnas: 'Nombre del Tema', 'Idioma', 'Banda o Artista', 'Género', 'Año', 'Tonalidad' y 'Duración' (en formato mm:ss). Asegúrate de completar todos los datos con precisión.";
             }
             await Microsoft.Maui.ApplicationModel.DataTransfer.Clipboard.Default.SetTextAsync(prompt);
             promptCopied = true;
