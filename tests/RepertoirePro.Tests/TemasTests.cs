@@ -87,7 +87,13 @@ public class TemasTests : PruebaBase
         Assert.Equal(["Persiana americana"], Nombres(Abrir($"?generoId={rock.IdGenero}")));
         Assert.Equal(["Persiana americana"], Nombres(Abrir($"?configId={trio.IdConf}")));
         Assert.Equal(["Persiana americana"], Nombres(Abrir($"?proyectoId={gira.IdProyecto}")));
-        Assert.Equal(["Tren al sur"], Nombres(Abrir("?montado=false")));
+        // El estado montado de la dirección queda en su selector: el usuario lo cambia o lo limpia
+        var montados = Abrir("?montado=true");
+        Assert.Equal(["Persiana americana"], Nombres(montados));
+        await montados.FindAll(".filter-box select")[2].Cambiar("false");
+        Assert.Equal(["Tren al sur"], Nombres(montados));
+        await montados.Find(".btn-clear").Clic();
+        Assert.Equal(2, Nombres(montados).Count);
         Assert.Equal(["Tren al sur"], Nombres(Abrir("?año=1990")));
         Assert.Equal(["Persiana americana"], Nombres(Abrir("?nombre=persiana")));
         Assert.Equal(2, Nombres(Abrir($"?idiomaId={español.IdIdioma}")).Count);
@@ -242,6 +248,16 @@ public class TemasTests : PruebaBase
         Assert.Single((await Servicio<IBaseRepository<Genero>>().GetAllAsync()).Select(g => g.Genero1), "Rock en español");
         var (lamento, cartas) = (await Buscar("Lamento boliviano"), await Buscar("Tus viejas cartas"));
         Assert.Equal((lamento.IdBandaInterprete, lamento.IdGenero), (cartas.IdBandaInterprete, cartas.IdGenero));
+
+        // Si la base falla a medias (un género borrado tras la revisión), avisa y lista lo que sí se guardó
+        var balada = await Agregar(new Genero { Genero1 = "Balada" });
+        ElegirArchivo("temas.xlsx", Excel(("Signos", "Español", "Soda Stereo", "Rock", "1986"), ("Zoom", "Español", "Soda Stereo", "Balada", "1995")));
+        await cut.Find(".btn-import").Clic();
+        cut.WaitForElement(".modal-xl");
+        await Servicio<IBaseRepository<Genero>>().DeleteAsync(balada.IdGenero);
+        await cut.Find(".modal-xl .modal-foot .btn-main").Clic();
+        cut.WaitForAssertion(() => Assert.Contains("Signos|Soda Stereo|Rock|Pendiente", Filas(cut)));
+        Assert.Contains("FOREIGN KEY", (string)Assert.Single(JSInterop.Invocations["alert"]).Arguments[0]!);
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
+using RepertoirePro.Application.Helpers;
 using RepertoirePro.Application.Services;
 using RepertoirePro.Domain.Entities;
 using RepertoirePro.Domain.Interfaces;
@@ -127,6 +128,7 @@ namespace RepertoirePro.Components.Pages
             if (FilterMontado != null)
             {
                 filterMontadoState = FilterMontado.Value ? "true" : "false";
+                FilterMontado = null; // Desde aquí filtra el selector de estado, que el usuario puede cambiar o limpiar
             }
             if (!string.IsNullOrEmpty(FilterNombreParam))
             {
@@ -162,7 +164,7 @@ namespace RepertoirePro.Components.Pages
                 var temasData = await TemaRepo.GetAllWithRelationsAsync();
                 allTemas = [.. temasData];
             }
-            catch { }
+            catch (Exception ex) { await Avisos.MostrarErrorAsync(ex); }
             finally { loading = false; }
         }
 
@@ -460,8 +462,9 @@ namespace RepertoirePro.Components.Pages
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await Avisos.MostrarErrorAsync(ex);
             }
             finally
             {
@@ -546,8 +549,10 @@ namespace RepertoirePro.Components.Pages
 
                 await LoadData();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await LoadData(); // Muestra lo que sí se guardó antes del error
+                await Avisos.MostrarErrorAsync(ex);
             }
             finally
             {

@@ -87,6 +87,9 @@ public class TemaRepository : BaseRepository<Tema>, ITemaRepository
         entity.TemaLocales = new List<TemaLocal>();
         entity.TemaConfigBandas = new List<TemaConfigBanda>();
 
+        // Tema y enlaces se guardan juntos o nada; lo rastreado de un alta fallida no se reintenta
+        _context.ChangeTracker.Clear();
+        await using var transaccion = await _context.Database.BeginTransactionAsync();
         _context.Temas.Add(entity);
         await _context.SaveChangesAsync();
 
@@ -98,6 +101,7 @@ public class TemaRepository : BaseRepository<Tema>, ITemaRepository
             _context.Set<TemaConfigBanda>().Add(new TemaConfigBanda { IdTema = entity.IdTema, IdConf = cid });
 
         await _context.SaveChangesAsync();
+        await transaccion.CommitAsync();
     }
 
     public override async Task UpdateAsync(Tema entity)
