@@ -9,6 +9,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using RepertoirePro.Domain.Entities;
 using RepertoirePro.Domain.Interfaces;
+using RepertoirePro.Application.Helpers;
 
 namespace RepertoirePro.Components.Pages
 {
@@ -256,7 +257,7 @@ namespace RepertoirePro.Components.Pages
                 var data = await ProyectoRepo.GetAllAsync();
                 allItems = data.OrderBy(p => p.Nombre).ToList();
             }
-            catch { }
+            catch (Exception ex) { await Avisos.MostrarErrorAsync(ex); }
             finally { loading = false; }
         }
 

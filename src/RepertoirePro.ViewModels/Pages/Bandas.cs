@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using RepertoirePro.Domain.Entities;
 using RepertoirePro.Domain.Interfaces;
+using RepertoirePro.Application.Helpers;
 using Microsoft.Extensions.Localization;
 using RepertoirePro.Resources.Localization;
 
@@ -280,8 +281,9 @@ namespace RepertoirePro.Components.Pages
 
                 allItems = data.OrderBy(b => b.Nombre).ToList();
             }
-            catch
+            catch (Exception ex)
             {
+                await Avisos.MostrarErrorAsync(ex);
             }
             finally
             {

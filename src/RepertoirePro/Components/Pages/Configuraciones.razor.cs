@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using RepertoirePro.Domain.Entities;
 using RepertoirePro.Domain.Interfaces;
+using RepertoirePro.Application.Helpers;
 using RepertoirePro.Resources.Localization;
 
 namespace RepertoirePro.Components.Pages;
@@ -278,7 +279,7 @@ public class Configuraciones : ComponentBase
             var data = await ConfigRepo.GetAllAsync();
             allItems = data.OrderBy(c => c.Configuracion).ToList();
         }
-        catch { }
+        catch (Exception ex) { await Avisos.MostrarErrorAsync(ex); }
         finally { loading = false; }
     }
 

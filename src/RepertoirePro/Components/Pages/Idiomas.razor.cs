@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using RepertoirePro.Domain.Entities;
 using RepertoirePro.Domain.Interfaces;
+using RepertoirePro.Application.Helpers;
 using RepertoirePro.Resources.Localization;
 using System;
 using System.Collections.Generic;
@@ -291,7 +292,7 @@ namespace RepertoirePro.Components.Pages
                 var data = await IdiomaRepo.GetAllAsync();
                 allItems = data.OrderBy(i => i.Idioma1).ToList();
             }
-            catch { /* Silencioso */ }
+            catch (Exception ex) { await Avisos.MostrarErrorAsync(ex); }
             finally { loading = false; }
         }
 

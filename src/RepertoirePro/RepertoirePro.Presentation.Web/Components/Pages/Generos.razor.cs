@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using RepertoirePro.Domain.Entities;
 using RepertoirePro.Domain.Interfaces;
+using RepertoirePro.Application.Helpers;
 using RepertoirePro.Resources.Localization;
 
 
@@ -267,7 +268,7 @@ public class Generos: ComponentBase
             var data = await GeneroRepo.GetAllAsync();
             allItems = data.OrderBy(g => g.Genero1).ToList();
         }
-        catch { }
+        catch (Exception ex) { await Avisos.MostrarErrorAsync(ex); }
         finally { loading = false; }
     }
 

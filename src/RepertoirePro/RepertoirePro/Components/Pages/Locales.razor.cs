@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using RepertoirePro.Domain.Entities;
 using RepertoirePro.Domain.Interfaces;
+using RepertoirePro.Application.Helpers;
 using Microsoft.Extensions.Localization;
 using RepertoirePro.Resources.Localization;
 
@@ -280,7 +281,7 @@ public class Locales : ComponentBase
             var locales = await LocaleRepo.GetAllAsync();
             allItems = locales.OrderBy(l => l.Nombre).ToList();
         }
-        catch { }
+        catch (Exception ex) { await Avisos.MostrarErrorAsync(ex); }
         finally { loading = false; }
     }
 
