@@ -47,7 +47,7 @@ public partial class Ajustes : IDisposable
         try
         {
             var info = await LicSvc.CheckForUpdatesAsync();
-            if (info != null && info.LatestVersion != LicSvc.AppVersion)
+            if (info != null && info == LicSvc.AvailableUpdate) // El servicio la guarda solo si es más nueva
             {
                 updateStatus = string.Format(L["UpdateAvailableFormat"], info.LatestVersion);
                 updateFound = info;

@@ -306,7 +306,7 @@ public class LicensingService : ILicensingService
             if (response.IsSuccessStatusCode)
             {
                 var update = await response.Content.ReadFromJsonAsync<UpdateInfo>();
-                if (update != null && update.LatestVersion != AppVersion)
+                if (update != null && update.IsUpdateAvailable && Version.TryParse(update.LatestVersion, out var ultima) && ultima > Version.Parse(AppVersion))
                 {
                     AvailableUpdate = update;
                     OnStatusChanged?.Invoke();
