@@ -143,23 +143,23 @@ namespace RepertoirePro.Components.Pages
                 loading = true;
                 await Task.Yield();
 
-                var bandasTask = await BandaRepo.GetAllAsync();
-                bandas = [.. bandasTask.OrderBy(b => b.Nombre)];
+                var bandasData = await BandaRepo.GetAllAsync();
+                bandas = [.. bandasData.OrderBy(b => b.Nombre)];
 
-                var generosTask = await GeneroRepo.GetAllAsync();
-                generos = [.. generosTask.OrderBy(g => g.Genero1)];
+                var generosData = await GeneroRepo.GetAllAsync();
+                generos = [.. generosData.OrderBy(g => g.Genero1)];
 
-                var idiomasTask = await IdiomaRepo.GetAllAsync();
-                idiomas = [.. idiomasTask.OrderBy(i => i.Idioma1)];
+                var idiomasData = await IdiomaRepo.GetAllAsync();
+                idiomas = [.. idiomasData.OrderBy(i => i.Idioma1)];
 
-                var proyTask = await ProyectoRepo.GetAllAsync();
-                proyectos = [.. proyTask.OrderBy(p => p.Nombre)];
+                var proyectosData = await ProyectoRepo.GetAllAsync();
+                proyectos = [.. proyectosData.OrderBy(p => p.Nombre)];
 
-                var confTask = await ConfigBandaRepo.GetAllAsync();
-                configs = [.. confTask.OrderBy(c => c.Configuracion)];
+                var configsData = await ConfigBandaRepo.GetAllAsync();
+                configs = [.. configsData.OrderBy(c => c.Configuracion)];
 
-                var locTask = await LocaleRepo.GetAllAsync();
-                locales = [.. locTask.OrderBy(l => l.Nombre)];
+                var localesData = await LocaleRepo.GetAllAsync();
+                locales = [.. localesData.OrderBy(l => l.Nombre)];
 
                 var temasData = await TemaRepo.GetAllWithRelationsAsync();
                 allTemas = [.. temasData];
@@ -365,14 +365,14 @@ namespace RepertoirePro.Components.Pages
                 return;
             }
 
-            var parsed = Application.Helpers.TimeUtils.ParseDuration(model.Duracion);
+            var parsed = TimeUtils.ParseDuration(model.Duracion);
             if (parsed == TimeSpan.Zero && model.Duracion != "00:00")
             {
                 duracionError = L["InvalidDurationFormat"];
             }
             else
             {
-                model.Duracion = Application.Helpers.TimeUtils.FormatDuration(parsed);
+                model.Duracion = TimeUtils.FormatDuration(parsed);
                 duracionError = null;
             }
         }
