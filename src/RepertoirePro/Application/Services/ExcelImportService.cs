@@ -146,7 +146,7 @@ public class ExcelImportService : IExcelImportService
 
         if (normSource == normTarget) return true;
 
-        var distance = CalculateSimilarity(normSource, normTarget);
+        var distance = CalculateDistance(normSource, normTarget);
         var maxLength = Math.Max(normSource.Length, normTarget.Length);
         if (maxLength == 0) return true;
 
@@ -154,7 +154,7 @@ public class ExcelImportService : IExcelImportService
         return score >= threshold;
     }
 
-    public int CalculateSimilarity(string source, string target)
+    public int CalculateDistance(string source, string target)
     {
         if (string.IsNullOrEmpty(source))
             return string.IsNullOrEmpty(target) ? 0 : target.Length;
