@@ -170,7 +170,7 @@ public class Configuraciones : ComponentBase
 
                 builder.OpenElement(101, "button");
                 builder.AddAttribute(102, "class", "btn-table btn-del");
-                builder.AddAttribute(103, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => PrepareDelete(item)));
+                builder.AddAttribute(103, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Delete(item)));
                 builder.AddAttribute(104, "title", L["Delete"].Value);
                 builder.AddAttribute(105, Scope);
                 builder.AddMarkupContent(106, "<svg xmlns=\"http://www.w3.org/2000/svg\" viewBox=\"0 0 24 24\" fill=\"none\" stroke=\"currentColor\" stroke-linecap=\"round\" stroke-linejoin=\"round\" b-zoeux3go7o><polyline points=\"3 6 5 6 21 6\" b-zoeux3go7o></polyline>\r\n                                            <path d=\"M19 6v14a2 2 0 0 1-2 2H7a2 2 0 0 1-2-2V6m3 0V4a2 2 0 0 1 2-2h4a2 2 0 0 1 2 2v2\" b-zoeux3go7o></path>\r\n                                            <line x1=\"10\" y1=\"11\" x2=\"10\" y2=\"17\" b-zoeux3go7o></line>\r\n                                            <line x1=\"14\" y1=\"11\" x2=\"14\" y2=\"17\" b-zoeux3go7o></line></svg>");
@@ -310,7 +310,7 @@ public class Configuraciones : ComponentBase
         await LoadData();
     }
 
-    private async Task PrepareDelete(ConfigBandum item)
+    private async Task Delete(ConfigBandum item)
     {
         await ConfigRepo.DeleteAsync(item.IdConf);
         await LoadData();

@@ -164,7 +164,7 @@ public class Generos: ComponentBase
                 builder.AddMarkupContent(100, "\r\n                                    ");
                 builder.OpenElement(101, "button");
                 builder.AddAttribute(102, "class", "btn-table btn-del");
-                builder.AddAttribute(103, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => PrepareDelete(item)));
+                builder.AddAttribute(103, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Delete(item)));
                 builder.AddAttribute(104, "title", L["Delete"]);
                 builder.AddAttribute(105, Scope);
                 builder.AddMarkupContent(106, "<svg xmlns=\"http://www.w3.org/2000/svg\" viewBox=\"0 0 24 24\" fill=\"none\" stroke=\"currentColor\" stroke-linecap=\"round\" stroke-linejoin=\"round\" b-jw3anpuk5s><polyline points=\"3 6 5 6 21 6\" b-jw3anpuk5s></polyline>\r\n                                            <path d=\"M19 6v14a2 2 0 0 1-2 2H7a2 2 0 0 1-2-2V6m3 0V4a2 2 0 0 1 2-2h4a2 2 0 0 1 2 2v2\" b-jw3anpuk5s></path>\r\n                                            <line x1=\"10\" y1=\"11\" x2=\"10\" y2=\"17\" b-jw3anpuk5s></line>\r\n                                            <line x1=\"14\" y1=\"11\" x2=\"14\" y2=\"17\" b-jw3anpuk5s></line></svg>");
@@ -300,7 +300,7 @@ public class Generos: ComponentBase
         await LoadData();
     }
 
-    private async Task PrepareDelete(Genero item)
+    private async Task Delete(Genero item)
     {
         await GeneroRepo.DeleteAsync(item.IdGenero);
         await LoadData();

@@ -176,7 +176,7 @@ namespace RepertoirePro.Components.Pages
 
                     builder.OpenElement(101, "button");
                     builder.AddAttribute(102, "class", "btn-table btn-del");
-                    builder.AddAttribute(103, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => PrepareDelete(item)));
+                    builder.AddAttribute(103, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Delete(item)));
                     builder.AddAttribute(104, "title", L["Delete"].Value);
                     builder.AddAttribute(105, Scope);
                     builder.AddMarkupContent(106,
@@ -325,7 +325,7 @@ namespace RepertoirePro.Components.Pages
             await LoadData();
         }
 
-        private async Task PrepareDelete(Idioma item)
+        private async Task Delete(Idioma item)
         {
             await IdiomaRepo.DeleteAsync(item.IdIdioma);
             await LoadData();

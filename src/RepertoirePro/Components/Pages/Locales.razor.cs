@@ -172,7 +172,7 @@ public class Locales : ComponentBase
 
                 builder.OpenElement(101, "button");
                 builder.AddAttribute(102, "class", "btn-table btn-del");
-                builder.AddAttribute(103, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => PrepareDelete(item)));
+                builder.AddAttribute(103, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Delete(item)));
                 builder.AddAttribute(104, "title", L["Delete"].Value);
                 Scoped(105);
                 builder.AddMarkupContent(106, "<svg xmlns=\"http://www.w3.org/2000/svg\" viewBox=\"0 0 24 24\" fill=\"none\" stroke=\"currentColor\" stroke-linecap=\"round\" stroke-linejoin=\"round\" b-g4x9g5iwtu><polyline points=\"3 6 5 6 21 6\" b-g4x9g5iwtu></polyline>\r\n                                            <path d=\"M19 6v14a2 2 0 0 1-2 2H7a2 2 0 0 1-2-2V6m3 0V4a2 2 0 0 1 2-2h4a2 2 0 0 1 2 2v2\" b-g4x9g5iwtu></path>\r\n                                            <line x1=\"10\" y1=\"11\" x2=\"10\" y2=\"17\" b-g4x9g5iwtu></line>\r\n                                            <line x1=\"14\" y1=\"11\" x2=\"14\" y2=\"17\" b-g4x9g5iwtu></line></svg>");
@@ -305,7 +305,7 @@ public class Locales : ComponentBase
         await LoadData();
     }
 
-    private async Task PrepareDelete(Locale item)
+    private async Task Delete(Locale item)
     {
         await LocaleRepo.DeleteAsync(item.IdLocal);
         await LoadData();

@@ -154,7 +154,7 @@ namespace RepertoirePro.Components.Pages
                     builder.AddMarkupContent(73, "\n");
                     builder.OpenElement(74, "button");
                     builder.AddAttribute(75, "class", "btn-table btn-del");
-                    builder.AddAttribute(76, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => PrepareDelete(item)));
+                    builder.AddAttribute(76, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Delete(item)));
                     builder.AddAttribute(77, "title", L["Delete"].Value);
                     builder.AddMarkupContent(78,
                         "<svg xmlns=\"http://www.w3.org/2000/svg\" viewBox=\"0 0 24 24\" fill=\"none\" stroke=\"currentColor\" stroke-linecap=\"round\" stroke-linejoin=\"round\">" +
@@ -278,7 +278,7 @@ namespace RepertoirePro.Components.Pages
             await LoadData();
         }
 
-        private async Task PrepareDelete(Proyecto item)
+        private async Task Delete(Proyecto item)
         {
             await ProyectoRepo.DeleteAsync(item.IdProyecto);
             await LoadData();

@@ -410,7 +410,7 @@ namespace RepertoirePro.Components.Pages
             await LoadData();
         }
 
-        private async Task PrepareDelete(Tema item)
+        private async Task Delete(Tema item)
         {
             await TemaRepo.DeleteAsync(item.IdTema);
             await LoadData();
