@@ -264,7 +264,7 @@ public class Generos: ComponentBase
         try
         {
             loading = true;
-            await Task.Yield(); // Libera o hilo UI
+            await Task.Yield(); // Libera el hilo de la UI
             var data = await GeneroRepo.GetAllAsync();
             allItems = data.OrderBy(g => g.Genero1).ToList();
         }

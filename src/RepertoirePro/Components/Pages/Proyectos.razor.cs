@@ -3,7 +3,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using RepertoirePro.Resources.Localization;
-using System; // Agregado para StringComparison
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
